@@ -25,7 +25,6 @@ using Framework.Common.ClientServices;
 using Framework.Common.ProviderEngine;
 using Framework.Common.ServiceModel;
 using Framework.Interfaces.CommonDataStructures;
-using Framework.Interfaces.Inventory;
 using Framework.Interfaces.ProviderEngine;
 using C1.Web.Wijmo.Controls.C1Splitter;
 using CustomGridView;

@@ -1,0 +1,1 @@
+<%@ Application Inherits="LiveViewViewer.Global" Language="C#" %>
