@@ -37,7 +37,8 @@
     </asp:UpdatePanel>
     <wijmo:C1Splitter ID="C1Splitter1" runat="server" SplitterDistance="300" CssClass="splitter">
         <Panel1>
-            <asp:UpdatePanel ID="TableOptionsUpdatePanel" runat="server" UpdateMode="Conditional">
+            <%-- Mono leaves out a nested panel's update unless its parent panel has ChildrenAsTriggers false. --%>
+            <asp:UpdatePanel ID="TableOptionsUpdatePanel" runat="server" UpdateMode="Conditional" ChildrenAsTriggers="false">
                 <Triggers>
                     <asp:AsyncPostBackTrigger ControlID="KeepAliveTimer" EventName="Tick" />
                 </Triggers>
@@ -51,7 +52,7 @@
                                 <asp:Panel ID="ViewsButtonPanel" runat="server" CssClass="tablesPanel">
                                     <asp:LinkButton ID="ViewsButton" runat="server" CssClass="tabsButton" Text="<%$ Resources:LiveViewViewer, Views %>" OnClick="ViewsButtonClicked" />
                                 </asp:Panel>
-                                <asp:LinkButton ID="UpdateTableListButton" runat="server" CssClass="refreshLink" OnClick="UpdateTableOrViewListClick"><asp:Image ID="UpdateTableListImage" runat="server" ImageUrl="~/Images/Refresh.png" /></asp:LinkButton>
+                                <asp:LinkButton ID="UpdateTableListButton" runat="server" CssClass="refreshLink" OnClick="UpdateTableOrViewListClick"><asp:Image ID="UpdateTableListImage" runat="server" CssClass="imageButton" ImageUrl="~/Images/Refresh.png" /></asp:LinkButton>
                                 <asp:LinkButton ID="DeleteViewButton" runat="server" CssClass="deleteLink" Text="<%$ Resources:LiveViewViewer, Delete %>" Visible="false" OnClientClick="return ConfirmDeleteView();" />
                             </ContentTemplate>
                         </asp:UpdatePanel>

@@ -334,8 +334,8 @@ namespace LiveViewViewer
                 return "false";
             }
 
-            // The name is compared with each .xml file name, ignoring case.
-            return ViewsDirectory.GetFiles("*.xml").Any(fileInfo => string.Equals(fileInfo.Name.TrimEnd(".xml".ToCharArray()), viewName, StringComparison.InvariantCultureIgnoreCase)).ToString();
+            // The name is compared with each .xml file name without its extension, ignoring case.
+            return ViewsDirectory.GetFiles("*.xml").Any(fileInfo => string.Equals(Path.GetFileNameWithoutExtension(fileInfo.Name), viewName, StringComparison.InvariantCultureIgnoreCase)).ToString();
         }
 
         [WebMethod]
@@ -535,7 +535,7 @@ namespace LiveViewViewer
             MoveToBottomButton.Enabled = enable;
             MoveToTopButton.Enabled = enable;
             MoveUpButton.Enabled = enable;
-            SelectAllDevicesLinkButton.Enabled = enable;
+            SelectAllDevicesLinkButton.Enabled = enable && IsSingleDeviceTable.Value != "true";
             UnselectAllDevicesLinkButton.Enabled = enable;
             UpdateDeviceListLinkButton.Enabled = enable;
             DeviceListUpdatePanel.Update();
@@ -1703,12 +1703,12 @@ namespace LiveViewViewer
             var currentView = new ViewInfo
             {
                 SelectedDevices = selectedDevices.JoinStrings(";"),
-                TemplateFileName = info.TemplateName,
+                TemplateFileName = info.FileName,
                 ViewName = viewName
             };
 
             // FileMode.Create overwrites a view with the same name. The stored template field is
-            // the table's TemplateName.
+            // the table's FileName.
             using (var fileStream = new FileStream(Path.Combine(ViewsDirectory.ToString(), currentView.ViewName + ".xml"), FileMode.Create))
             {
                 var serializer = new XmlSerializer(currentView.GetType());
@@ -2345,7 +2345,6 @@ namespace LiveViewViewer
             {
                 return;
             }
-            // The view stores TemplateName, but it is looked up here against FileName.
             SelectedTableFileName.Value = selectedViewInfo.TemplateFileName;
 
             var selectedTableInfo = templateList.FirstOrDefault(table => table.FileName == selectedViewInfo.TemplateFileName);
