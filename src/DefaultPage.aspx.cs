@@ -370,11 +370,11 @@ namespace LiveViewViewer
         }
 
         /// <summary>
-        /// Empty text gives a plain object, so callers using "as" get null.
+        /// Empty text or "null" gives a plain object, so callers using "as" get null.
         /// </summary>
         private static object DeserializeObject(string serializedObject, Type typeOfObject)
         {
-            if (string.IsNullOrEmpty(serializedObject))
+            if (string.IsNullOrEmpty(serializedObject) || serializedObject == "null")
             {
                 return new object();
             }
@@ -906,11 +906,11 @@ namespace LiveViewViewer
             // ColorTranslator.FromHtml accepts "#rrggbb" and known colour names. The result is
             // stored as "A_R_G_B" text so the threshold survives JavaScript serialization in the
             // hidden field.
-            var minimumValueColor = ColorTranslator.FromHtml(splitCellText[4].TrimStart("MinColor=".ToCharArray()));
+            var minimumValueColor = ColorTranslator.FromHtml(splitCellText[4].Substring(splitCellText[4].IndexOf('=') + 1));
             newThreshold.MinimumValueColorInfo = string.Format("{0}_{1}_{2}_{3}", minimumValueColor.A, minimumValueColor.R, minimumValueColor.G, minimumValueColor.B);
 
             // The closing " >>" is trimmed from the last part before the colour is parsed.
-            var maximumValueColor = ColorTranslator.FromHtml(splitCellText[5].TrimStart("MaxColor=".ToCharArray()).TrimEnd(" >>".ToCharArray()));
+            var maximumValueColor = ColorTranslator.FromHtml(splitCellText[5].Substring(splitCellText[5].IndexOf('=') + 1).TrimEnd(" >>".ToCharArray()));
             newThreshold.MaximumValueColorInfo = string.Format("{0}_{1}_{2}_{3}", maximumValueColor.A, maximumValueColor.R, maximumValueColor.G, maximumValueColor.B);
 
             return newThreshold;
@@ -1036,6 +1036,8 @@ namespace LiveViewViewer
             }
 
             EnableOrDisablePromptsDuringUpdate(false);
+            // A reloaded list has no row marked, so an index kept from the old list is dropped.
+            SelectedDeviceIndex.Value = "";
 
             var currentlySelectedDevices = GetSelectedDevices();
 
