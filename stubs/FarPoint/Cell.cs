@@ -137,13 +137,13 @@ namespace FarPoint.Web.Spread
             {
                 return "";
             }
+            if (value is DateTime)
+            {
+                value = DateUtil.GetExcelDate((DateTime)value);
+            }
             if (value is double)
             {
                 return new DataFormatter().FormatRawCellContents((double)value, -1, format ?? "General");
-            }
-            if (value is DateTime)
-            {
-                return new DataFormatter().FormatRawCellContents(DateUtil.GetExcelDate((DateTime)value), -1, format ?? "General");
             }
             return value.ToString();
         }

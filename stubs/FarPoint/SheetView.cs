@@ -138,66 +138,53 @@ namespace FarPoint.Web.Spread
         public HashSet<int> HiddenColumns = new HashSet<int>();
     }
 
-    /// <summary>A row, or a run of rows, of a sheet.</summary>
-    public class Row
+    /// <summary>A row or column, or a run of them, that can be hidden; a row is no more than this.</summary>
+    public class Band
     {
         private readonly HashSet<int> _hidden;
-        private readonly int _first;
         private readonly int _last;
 
-        internal Row(HashSet<int> hidden, int first, int last)
+        internal Band(HashSet<int> hidden, int first, int last)
         {
             _hidden = hidden;
-            _first = first;
+            First = first;
             _last = last;
         }
 
+        internal int First { get; private set; }
+
         public bool Visible
         {
-            get { return !_hidden.Contains(_first); }
-            set { SetHidden(_hidden, _first, _last, !value); }
-        }
-
-        internal static void SetHidden(HashSet<int> hidden, int first, int last, bool hide)
-        {
-            for (var i = first; i <= last; i++)
+            get { return !_hidden.Contains(First); }
+            set
             {
-                if (hide)
+                for (var i = First; i <= _last; i++)
                 {
-                    hidden.Add(i);
-                }
-                else
-                {
-                    hidden.Remove(i);
+                    if (value)
+                    {
+                        _hidden.Remove(i);
+                    }
+                    else
+                    {
+                        _hidden.Add(i);
+                    }
                 }
             }
         }
     }
 
     /// <summary>A column, or a run of columns, of a sheet.</summary>
-    public class Column
+    public class Column : Band
     {
-        private readonly HashSet<int> _hidden;
-        private readonly int _first;
-        private readonly int _last;
-
         internal Column(HashSet<int> hidden, int first, int last)
+            : base(hidden, first, last)
         {
-            _hidden = hidden;
-            _first = first;
-            _last = last;
-        }
-
-        public bool Visible
-        {
-            get { return !_hidden.Contains(_first); }
-            set { Row.SetHidden(_hidden, _first, _last, !value); }
         }
 
         /// <summary>The header text: the column letters A, B, ..., Z, AA, AB, ...</summary>
         public string Label
         {
-            get { return Letters(_first); }
+            get { return Letters(First); }
         }
 
         internal static string Letters(int column)
@@ -221,14 +208,14 @@ namespace FarPoint.Web.Spread
             _sheet = sheet;
         }
 
-        public Row this[int row]
+        public Band this[int row]
         {
-            get { return new Row(_sheet.HiddenRows, row, row); }
+            get { return new Band(_sheet.HiddenRows, row, row); }
         }
 
-        public Row this[int first, int last]
+        public Band this[int first, int last]
         {
-            get { return new Row(_sheet.HiddenRows, first, last); }
+            get { return new Band(_sheet.HiddenRows, first, last); }
         }
 
         public int Count
