@@ -186,7 +186,7 @@
                             <td class="spreadCell"><FarPoint:FpSpread ID="LiveView" runat="server" OnPreRender="SetSpreadCtrlSize" /></td>
                             <td id="NotesContainer" runat="server" class="notesContainer" visible="false">
                                 <div id="NotesDisplay" runat="server">
-                                    <asp:Label ID="NotesLabel" runat="server" Text="<%$ Resources:LiveViewViewer, Notes %>" />
+                                    <asp:Label ID="NotesLabel" runat="server" />
                                     <asp:LinkButton ID="DoneLinkButton" runat="server" CssClass="doneLink" Text="<%$ Resources:LiveViewViewer, Done %>" ToolTip="<%$ Resources:LiveViewViewer, DoneTooltip %>" OnClientClick="HideNotes();" />
                                     <asp:TextBox ID="NotesPrompt" runat="server" TextMode="MultiLine" ReadOnly="true" CssClass="notesPrompt" />
                                 </div>

@@ -63,7 +63,7 @@ namespace DataProvider
             var request = Find(claimCheck);
             if (request == null)
             {
-                return new TicketStatusReport { CurrentState = RequestState.Failed };
+                throw new FaultException("Unknown claim check.");
             }
 
             var realTimeRequest = request as RealTimeDataRequest;
@@ -90,6 +90,10 @@ namespace DataProvider
                         DataErrorCode = DataErrorCode.None
                     });
                 }
+            }
+            if (data.Count == 0)
+            {
+                return new TicketStatusReport { CurrentState = RequestState.Complete };
             }
 
             var text = new StringWriter();

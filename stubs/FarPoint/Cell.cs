@@ -116,13 +116,16 @@ namespace FarPoint.Web.Spread
             }
         }
 
-        /// <summary>The cell's number format as a GeneralCellType, or null when it has none.</summary>
+        /// <summary>
+        /// The cell's number format as a GeneralCellType when it is General or a date format;
+        /// null for other formats and for none.
+        /// </summary>
         public object Formatter
         {
             get
             {
                 var data = Find();
-                return data == null || data.Format == null ? null : new GeneralCellType { FormatString = data.Format };
+                return data == null || data.Format == null || (data.Format != "General" && !DateUtil.IsADateFormat(-1, data.Format)) ? null : new GeneralCellType { FormatString = data.Format };
             }
         }
 

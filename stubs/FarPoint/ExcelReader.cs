@@ -1,6 +1,7 @@
 // Stand-in for the Spread grid control (FarPoint Spread for ASP.NET): reads the sheets of an
-// .xlsx workbook through NPOI into SheetViews: shown text, value, font colour and number format
-// of every cell, and the used row and column counts. Any failure becomes an ExcelException.
+// .xlsx workbook through NPOI into SheetViews: shown text, value, font colour (tint applied) and
+// number format of every cell, the used row and column counts, and the hidden rows and columns.
+// Any failure becomes an ExcelException.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -57,12 +58,17 @@ namespace FarPoint.Web.Spread
                 {
                     continue;
                 }
+                view.Rows[r].Visible = !row.ZeroHeight;
                 data.RowCount = r + 1;
                 data.ColumnCount = Math.Max(data.ColumnCount, row.LastCellNum);
                 foreach (var cell in row.Cells)
                 {
                     data.Cells[Cell.Key(r, cell.ColumnIndex)] = ReadCell(workbook, cell, formatter);
                 }
+            }
+            for (var c = 0; c < data.ColumnCount; c++)
+            {
+                view.Columns[c].Visible = !sheet.IsColumnHidden(c);
             }
             return view;
         }
@@ -96,7 +102,7 @@ namespace FarPoint.Web.Spread
             // Automatic or missing font colours show as black.
             var font = style.GetFont(workbook) as XSSFFont;
             var color = font == null ? null : font.GetXSSFColor();
-            var rgb = color == null ? null : color.RGB;
+            var rgb = color == null ? null : color.GetRgbWithTint();
             data.ForeColor = rgb == null || rgb.Length < 3
                 ? Color.Black
                 : Color.FromArgb(rgb[rgb.Length - 3], rgb[rgb.Length - 2], rgb[rgb.Length - 1]);

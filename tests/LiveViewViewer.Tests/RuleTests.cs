@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Web.Script.Serialization;
 using FarPoint.Web.Spread;
 using LiveViewViewer.DataClasses;
+using NPOI.XSSF.UserModel;
 using Xunit;
 
 namespace LiveViewViewer.Tests
@@ -256,6 +257,87 @@ namespace LiveViewViewer.Tests
             }
             b.Post(Main + "UpdateNowButton", "");
             Assert.Equal("118.5|#0000FF", b.Grid()[1][1]);
+        }
+
+        [Fact]
+        public void UpdateNow_AfterTheProviderRestarts_SubmitsANewRequestAndShowsTheNewValue()
+        {
+            var b = new Browser(_site).Open();
+            b.ClickTable("Multi");
+            b.Display("Alpha");
+            _site.StopProvider();
+            _site.StartProvider();
+            try
+            {
+                File.WriteAllText(_site.DeviceFile, Site.Devices.Replace("VOLTAGE_A=118.5", "VOLTAGE_A=130"));
+                b.Post(Main + "UpdateNowButton", "");
+                b.Post(Main + "UpdateNowButton", "");
+                Assert.Equal("130|#FF0000", b.Grid()[1][1]);
+            }
+            finally
+            {
+                File.WriteAllText(_site.DeviceFile, Site.Devices);
+            }
+        }
+
+        [Fact]
+        public void UpdateNow_NoValueForAnyStream_ShowsDataNotReadyAndKeepsTheValues_UntilValuesComeBack()
+        {
+            var b = new Browser(_site).Open();
+            b.ClickTable("Multi");
+            b.Display("Alpha");
+            try
+            {
+                File.WriteAllText(_site.DeviceFile, Site.Devices.Substring(Site.Devices.IndexOf('\n') + 1));
+                b.Post(Main + "UpdateNowButton", "");
+                Assert.NotNull(b.Tag("DataNotReadyMessage"));
+                Assert.Equal("118.5|#0000FF", b.Grid()[1][1]);
+                File.WriteAllText(_site.DeviceFile, Site.Devices.Replace("VOLTAGE_A=118.5", "VOLTAGE_A=130"));
+                b.Post(Main + "UpdateNowButton", "");
+                Assert.Null(b.Tag("DataNotReadyMessage"));
+                Assert.Equal("130|#FF0000", b.Grid()[1][1]);
+            }
+            finally
+            {
+                File.WriteAllText(_site.DeviceFile, Site.Devices);
+            }
+        }
+
+        [Fact]
+        public void TemplateFormats_NumberFormatIsNoDate_HiddenColumnAndRowStayHidden_TintedColourKeepsItsTint()
+        {
+            var path = Path.Combine(_site.TemplatesDir, "Formats.xlsx");
+            Template.Write(path, new[] { "", "True", "MultiDevice", "A1:D3", "", "" }, new[]
+            {
+                "A1", "<< ~Dn >>", "B1", "<< ~T:VOLTAGE_A >>", "C1", "<< ~T:VOLTAGE_C >>", "D1", "<< ~T:VOLTAGE_A >>", "A2", "Hidden row", "A3", "Shown row"
+            }, (book, sheet) =>
+            {
+                var number = book.CreateCellStyle();
+                number.DataFormat = book.CreateDataFormat().GetFormat("0.00");
+                sheet.GetRow(0).GetCell(1).CellStyle = number;
+                var tinted = book.CreateCellStyle();
+                var font = (XSSFFont)book.CreateFont();
+                font.SetColor(new XSSFColor(new byte[] { 79, 129, 189 }));
+                font.GetXSSFColor().Tint = 0.6;
+                tinted.SetFont(font);
+                sheet.GetRow(0).GetCell(3).CellStyle = tinted;
+                sheet.SetColumnHidden(2, true);
+                sheet.GetRow(1).ZeroHeight = true;
+            });
+            try
+            {
+                var b = new Browser(_site).Open();
+                b.ClickTable("Formats");
+                b.Display("Alpha");
+                var grid = b.Grid();
+                Assert.Equal(new[] { "Alpha", "118.50", "118.5|#B8CCE4" }, new[] { JobTests.Plain(grid[0][0]), JobTests.Plain(grid[0][1]), grid[0][2] });
+                Assert.Equal(new[] { 3, 2 }, new[] { grid[0].Length, grid.Count });
+                Assert.Equal("Shown row", JobTests.Plain(grid[1][0]));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
 
         private static ThresholdInfo Threshold(string text, SheetView sheet)
