@@ -1042,14 +1042,15 @@ namespace LiveViewViewer
             var currentlySelectedDevices = GetSelectedDevices();
 
             // Tag ids are read from the template only once and then cached in SelectedTableInfo.
-            // If the template has no tag placeholders the method returns here and the prompts stay
-            // disabled.
+            // If the template has no tag placeholders the prompts are enabled again and the
+            // method returns here.
             if (string.IsNullOrEmpty(selectedTable.TagIdsUsedByTable))
             {
                 GetTagsAndThresholds(selectedTable);
 
                 if (string.IsNullOrEmpty(selectedTable.TagIdsUsedByTable))
                 {
+                    EnableOrDisablePromptsDuringUpdate(true);
                     return;
                 }
 
@@ -1220,7 +1221,7 @@ namespace LiveViewViewer
                             // name resource id, row 1 is the not-custom flag, row 2 is the table
                             // type, row 3 is the view area, row 4 is the notes resource id, and
                             // row 5 is the notes text.
-                            if (configurationSheet.Rows.Count >= 1)
+                            if (configurationSheet.Rows.Count >= 2)
                             {
                                 if (!bool.TryParse(configurationSheet.Cells[1, 1].Text, out isCustomTemplate))
                                 {
@@ -1228,7 +1229,7 @@ namespace LiveViewViewer
                                 }
                             }
 
-                            if (configurationSheet.Rows.Count >= 0)
+                            if (configurationSheet.Rows.Count >= 1)
                             {
                                 templateNameResourceId = configurationSheet.Cells[0, 1].Text;
                             }
@@ -1630,7 +1631,7 @@ namespace LiveViewViewer
                         continue;
                     }
 
-                    if (string.IsNullOrEmpty(currentCell.Text))
+                    if (!string.IsNullOrEmpty(currentCell.Text))
                     {
                         currentCell.Text = cellText;
                         // Assigning Value to itself keeps the cell's content as raw value and

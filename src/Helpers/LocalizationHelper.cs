@@ -8,10 +8,9 @@ namespace LiveViewViewer.Helpers {
 
         public static string Res(string resourceSet, string resourceKey) {
 
-            // Lookup uses CurrentCulture, not CurrentUICulture, so the thread's formatting culture
-            // picks the language.
+            // Lookup uses CurrentUICulture, so the user's UI language picks the text.
             string result = HttpContext.GetGlobalResourceObject(resourceSet, resourceKey,
-                   Thread.CurrentThread.CurrentCulture) as string;
+                   Thread.CurrentThread.CurrentUICulture) as string;
 
             // A missing key or a non-string resource falls back to the key itself, so the page
             // shows the key name instead of blank text.

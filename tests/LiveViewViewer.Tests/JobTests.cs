@@ -69,6 +69,20 @@ namespace LiveViewViewer.Tests
             }
             b.Post(Main + "UpdateDeviceListLinkButton", "");
             Assert.Equal("Alpha,Beta,Delta,Omega", b.DeviceOrder());
+
+            var noTags = Path.Combine(_site.TemplatesDir, "No Tags.xlsx");
+            Template.Write(noTags, new[] { "", "True", "MultiDevice", "", "", "" }, new[] { "A1", "Plain text" });
+            try
+            {
+                b.Post(Main + "UpdateTableListButton", "");
+                b.ClickTable("No Tags");
+                Assert.DoesNotMatch("(?i)disabled", b.Tag("ctl00_MainContent_ViewsButton"));
+                Assert.DoesNotMatch("(?i)disabled", b.Tag("ctl00_MainContent_ViewTableButton"));
+            }
+            finally
+            {
+                File.Delete(noTags);
+            }
         }
 
         [Fact]
