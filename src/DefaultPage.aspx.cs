@@ -479,10 +479,10 @@ namespace LiveViewViewer
             {
                 return;
             }
-            string viewName = Path.Combine(ViewsDirectory.ToString(), SelectedViewName.Value + ".xml");
-            if (File.Exists(viewName))
+            string viewFilePath = Path.Combine(ViewsDirectory.ToString(), SelectedViewName.Value + ".xml");
+            if (File.Exists(viewFilePath))
             {
-                File.Delete(viewName);
+                File.Delete(viewFilePath);
             }
             SelectedViewName.Value = "";
             LoadViewList();
@@ -1752,18 +1752,18 @@ namespace LiveViewViewer
 
         private void SelectItem(CustomClickableGridView gridView, string columnName, string itemToFind, bool isTableList)
         {
-            var tableListRow = gridView.Rows.Cast<GridViewRow>().Select(row => new { tableListRow = row, itemName = row.FindControl(columnName) as Label })
-                .Where(e => e.itemName != null && e.itemName.Text == itemToFind).Select(e => e.tableListRow)
+            var itemRow = gridView.Rows.Cast<GridViewRow>().Select(row => new { itemRow = row, itemName = row.FindControl(columnName) as Label })
+                .Where(e => e.itemName != null && e.itemName.Text == itemToFind).Select(e => e.itemRow)
                 .FirstOrDefault();
 
-            if (tableListRow == null) return;
+            if (itemRow == null) return;
             if (isTableList)
             {
-                TableListRowClicked(this, new GridViewRowClickedEventArgs(tableListRow));
+                TableListRowClicked(this, new GridViewRowClickedEventArgs(itemRow));
             }
             else
             {
-                ViewListRowClicked(this, new GridViewRowClickedEventArgs(tableListRow));
+                ViewListRowClicked(this, new GridViewRowClickedEventArgs(itemRow));
             }
         }
 
@@ -1785,10 +1785,10 @@ namespace LiveViewViewer
 
         private void SetAllViewRowsBackgroundToWhite()
         {
-            foreach (var tableRow in ViewListView.Rows.Cast<GridViewRow>())
+            foreach (var viewRow in ViewListView.Rows.Cast<GridViewRow>())
             {
-                tableRow.BackColor = ColorTranslator.FromHtml("#FFFFFF");
-                tableRow.ForeColor = ColorTranslator.FromHtml("#696969");
+                viewRow.BackColor = ColorTranslator.FromHtml("#FFFFFF");
+                viewRow.ForeColor = ColorTranslator.FromHtml("#696969");
             }
         }
 
@@ -1927,13 +1927,13 @@ namespace LiveViewViewer
                         }
                         else
                         {
-                            var isDateFormat = (LiveView.Sheets[0].Cells[tagPlaceholder.Row, tagPlaceholder.Column].Formatter as GeneralCellType);
+                            var generalCellType = (LiveView.Sheets[0].Cells[tagPlaceholder.Row, tagPlaceholder.Column].Formatter as GeneralCellType);
 
                             // A GeneralCellType with a format string that is not "General", "N" or
                             // empty and has no '#' is treated as a date format. Such cells get the
                             // value as seconds since the Unix epoch in UTC. For example, 86400
                             // gives 1970-01-02 00:00 UTC.
-                            if (isDateFormat != null && isDateFormat.FormatString != "General" && !string.IsNullOrEmpty(isDateFormat.FormatString) && isDateFormat.FormatString != "N" && !isDateFormat.FormatString.Contains("#"))
+                            if (generalCellType != null && generalCellType.FormatString != "General" && !string.IsNullOrEmpty(generalCellType.FormatString) && generalCellType.FormatString != "N" && !generalCellType.FormatString.Contains("#"))
                             {
                                 var startOfEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
