@@ -742,7 +742,7 @@ namespace LiveViewViewer
         private List<string> GetSelectedDevices()
         {
             var selectedDevices = new List<string>();
-            foreach (var deviceNameItem in from object deviceRow in DeviceList.Rows select (deviceRow as GridViewRow).FindControl("IsDeviceItemSelected") as CheckBox into deviceNameItem where deviceNameItem != null && deviceNameItem.Checked select deviceNameItem)
+            foreach (var deviceNameItem in from GridViewRow deviceRow in DeviceList.Rows select deviceRow.FindControl("IsDeviceItemSelected") as CheckBox into deviceNameItem where deviceNameItem != null && deviceNameItem.Checked select deviceNameItem)
             {
                 selectedDevices.Add(deviceNameItem.Text);
             }
@@ -1108,8 +1108,8 @@ namespace LiveViewViewer
                             // DevicesList so the placeholder replacement can map a name back to
                             // its device id.
                             var deviceIdNameList =
-                                (((from device in serializedResults orderby device.Value select device).ToList())
-                                    .Select(device => new DeviceInfo { DeviceId = device.Key, DeviceName = device.Value })).ToList();
+                                (from device in serializedResults orderby device.Value select device)
+                                    .Select(device => new DeviceInfo { DeviceId = device.Key, DeviceName = device.Value }).ToList();
 
                             DevicesList.Value = SerializeObject(deviceIdNameList);
 
@@ -1732,11 +1732,9 @@ namespace LiveViewViewer
             var selectedDevicesList = selectedDevices.Split(';');
             foreach (var selectedDevice in selectedDevicesList)
             {
-                var device = selectedDevice;
-
                 // Devices are matched by display name. Names that are no longer listed are
                 // skipped.
-                var deviceRow = DeviceList.Rows.Cast<GridViewRow>().FirstOrDefault(row => (row.FindControl("IsDeviceItemSelected") as CheckBox).Text == device);
+                var deviceRow = DeviceList.Rows.Cast<GridViewRow>().FirstOrDefault(row => (row.FindControl("IsDeviceItemSelected") as CheckBox).Text == selectedDevice);
                 if (deviceRow == null) continue;
                 var deviceItemSelected = deviceRow.FindControl("IsDeviceItemSelected") as CheckBox;
                 if (deviceItemSelected != null)
@@ -1927,7 +1925,7 @@ namespace LiveViewViewer
                         }
                         else
                         {
-                            var generalCellType = (LiveView.Sheets[0].Cells[tagPlaceholder.Row, tagPlaceholder.Column].Formatter as GeneralCellType);
+                            var generalCellType = LiveView.Sheets[0].Cells[tagPlaceholder.Row, tagPlaceholder.Column].Formatter as GeneralCellType;
 
                             // A GeneralCellType with a format string that is not "General", "N" or
                             // empty and has no '#' is treated as a date format. Such cells get the
@@ -2012,8 +2010,7 @@ namespace LiveViewViewer
 
                             if (regularColors.ContainsKey(cellKey))
                             {
-                                var regularColor = regularColors[cellKey];
-                                currentCell.ForeColor = regularColor;
+                                currentCell.ForeColor = regularColors[cellKey];
                             }
                         }
                     }
@@ -2069,7 +2066,7 @@ namespace LiveViewViewer
             {
                 return;
             }
-            foreach (var deviceNameItem in from object deviceRow in DeviceList.Rows select (deviceRow as GridViewRow).FindControl("IsDeviceItemSelected") as CheckBox into deviceNameItem where deviceNameItem != null select deviceNameItem)
+            foreach (var deviceNameItem in from GridViewRow deviceRow in DeviceList.Rows select deviceRow.FindControl("IsDeviceItemSelected") as CheckBox into deviceNameItem where deviceNameItem != null select deviceNameItem)
             {
                 deviceNameItem.Checked = true;
             }
@@ -2231,7 +2228,7 @@ namespace LiveViewViewer
             {
                 return;
             }
-            foreach (var deviceNameItem in from object deviceRow in DeviceList.Rows select (deviceRow as GridViewRow).FindControl("IsDeviceItemSelected") as CheckBox into deviceNameItem where deviceNameItem != null select deviceNameItem)
+            foreach (var deviceNameItem in from GridViewRow deviceRow in DeviceList.Rows select deviceRow.FindControl("IsDeviceItemSelected") as CheckBox into deviceNameItem where deviceNameItem != null select deviceNameItem)
             {
                 deviceNameItem.Checked = false;
             }
